@@ -17,7 +17,7 @@ namespace Game
         {
             Console.OutputEncoding = System.Text.Encoding.UTF8;
             Load(args.Length > 0 ? args[0] : ".");
-            var scene = new Scene();
+            var scene = new ShipScene();
             SceneManager.LoadScene("SampleSceneRelay");
             scene.Show();
             scene.Leave();
@@ -39,7 +39,7 @@ namespace Game
     }
 
     // Одна сцена на английском, собранная как её читает Unity: поля ставятся напрямую, без сеттеров.
-    public class Scene
+    public class ShipScene
     {
         public readonly TextMeshProUGUI label = new TextMeshProUGUI { name = "label", m_text = " SYSTEMS ONLINE " };
         public readonly TextMeshProUGUI tip = new TextMeshProUGUI { name = "tip" };
@@ -70,7 +70,7 @@ namespace Game
         };
         public readonly StartOfRound round = new StartOfRound { screenLevelDescription = new TextMeshProUGUI { name = "orbit screen" } };
 
-        public Scene()
+        public ShipScene()
         {
             speaker.m_clip = voice;
             round.currentLevel = level;
