@@ -17,7 +17,7 @@ namespace UnityEngine
         public string name;
         public HideFlags hideFlags;
 
-        public Object() { lock (All) All.Add(this); }
+        public Object() => All.Add(this);
 
         public int GetInstanceID() => id;
 
@@ -31,10 +31,7 @@ namespace UnityEngine
 
     public static class Resources
     {
-        public static Object[] FindObjectsOfTypeAll(Type type)
-        {
-            lock (Object.All) return Object.All.Where(type.IsInstanceOfType).ToArray();
-        }
+        public static Object[] FindObjectsOfTypeAll(Type type) => Object.All.Where(type.IsInstanceOfType).ToArray();
 
         public static T[] FindObjectsOfTypeAll<T>() where T : Object => FindObjectsOfTypeAll(typeof(T)).Cast<T>().ToArray();
     }
