@@ -27,14 +27,13 @@ namespace Game
         }
 
         // Как загрузчик BepInEx: LethalFurry.dll из папки плагина, класс с [BepInPlugin], Info.Location, Awake.
-        public static BaseUnityPlugin Load(string folder)
+        public static void Load(string folder)
         {
             string dll = Path.GetFullPath(Path.Combine(folder, "LethalFurry.dll"));
             Type type = Assembly.LoadFrom(dll).GetTypes().First(t => t.IsDefined(typeof(BepInPlugin)));
             var plugin = (BaseUnityPlugin)Activator.CreateInstance(type);
             plugin.Info.Location = dll;
             type.GetMethod("Awake", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(plugin, null);
-            return plugin;
         }
     }
 
