@@ -24,7 +24,7 @@ public class Host
             'Open door : [E]': 'Открыть', 'Locked': 'Заперто', 'Switch on : [RMB]': 'Включить', 'Ship': 'Корабль', 'Home base': 'База',
             'Throw grenade : [RMB]': 'Бросить', 'WARNING!!! The autopilot ship will leave at midnight. Please return quickly.': 'Улетаем в полночь.'}}");
         Write("commands.json", "{'_x': 'help', 'ЛУНЫ': 'moons', 'магазин': 'store', 'склад': 'storage', 'сканировать': 'scan', 'вид': 'view', 'вид монитор': 'view monitor'}");
-        Write("store_names.json", "{'Experimentation': 'Эксперимент', 'Assurance': 'Гарантия', 'Vow.2': 'Обет'}");
+        Write("store_names.json", "{'Experimentation': 'Эксперимент', 'Assurance': 'Гарантия', 'Vow.2': 'Обет', '8 Titan': 'Титан'}");
         Write("code.json", "{'NoSuchType::Foo': {'a': 'b'}, 'Terminal::TextPostProcess': {'Weather: ': 'Погода: '}, 'StartOfRound::SetMapScreenInfoToCurrentLevel': {'Orbiting: ': 'На орбите: '}}");
         void Wav(string name, short format, short channels, short bits, int frames, bool odd = false)
         {
@@ -131,8 +131,8 @@ public class Jobs(Host host)
 
     [Fact]
     public void LevelNames_OnlyAtLineStartBeforeSlashes() =>
-        Assert.Equal("Vow.2 (Обет)  //  x\nVowx2   //   y\nGo Assurance   //   z",
-            s.terminal.TextPostProcess("Vow.2   //   x\nVowx2   //   y\nGo Assurance   //   z", null));
+        Assert.Equal("Vow.2 (Обет)  //  x\nVowx2   //   y\nGo Assurance   //   z\n* 8 Titan (Титан)  //  w",
+            s.terminal.TextPostProcess("Vow.2   //   x\nVowx2   //   y\nGo Assurance   //   z\n* 8 Titan   //   w", null));
 
     [Fact]
     public void CodeStrings_OnlyNamedMethodChanged_MissingTypeLogged()

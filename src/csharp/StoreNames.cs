@@ -26,7 +26,7 @@ namespace LethalFurry
                 // Имя в начале строки, можно после звёздочки; экранировано,
                 // чтобы точка в имени не значила любой символ.
                 var re = new Regex(@"(?m)^(\*\s*)?" + Regex.Escape(kv.Key) + @"[ \t]+//[ \t]+");
-                rules.Add(new KeyValuePair<Regex, string>(re, "$1" + kv.Key + " (" + kv.Value + ")  //  "));
+                rules.Add(new KeyValuePair<Regex, string>(re, "${1}" + kv.Key + " (" + kv.Value + ")  //  "));
             }
         }
 
