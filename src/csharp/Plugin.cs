@@ -70,7 +70,7 @@ namespace LethalFurry
 
         public static int Count => exact.Count;
 
-        private class File_
+        private class TextsFile
         {
             public Dictionary<string, string> exact;
         }
@@ -78,7 +78,7 @@ namespace LethalFurry
         public static void Load(string path)
         {
             if (!File.Exists(path)) return;
-            var f = Newtonsoft.Json.JsonConvert.DeserializeObject<File_>(File.ReadAllText(path));
+            var f = Newtonsoft.Json.JsonConvert.DeserializeObject<TextsFile>(File.ReadAllText(path));
             if (f?.exact != null) exact = f.exact;
         }
 
